@@ -7,6 +7,15 @@ internal enum PatchFile
     Extra,   // SwPatch.ini
 }
 
+/// <summary>补丁项在界面上用哪种编辑器。</summary>
+internal enum SwitchKind
+{
+    Toggle,  // 开 / 关
+    Choice,  // 从 Options 里选一项
+    Number,  // Min..Max 的整数
+    Text,    // 带引号的文本
+}
+
 /// <summary>一个补丁项的元数据。</summary>
 internal sealed record PatchSpec(
     string Key,
