@@ -9,7 +9,7 @@ namespace JaldaRo;
 internal sealed class BackgroundFlameMotion : System.Windows.Media.Effects.ShaderEffect
 {
     public static readonly DependencyProperty InputProperty = RegisterPixelShaderSamplerProperty(nameof(Input), typeof(BackgroundFlameMotion), 0);
-    private static readonly DependencyProperty MotionProperty = DependencyProperty.Register(nameof(Motion), typeof(System.Windows.Media.Media3D.Point4D), typeof(BackgroundFlameMotion), new UIPropertyMetadata(new System.Windows.Media.Media3D.Point4D(), PixelShaderConstantCallback(0)));
+    private static readonly DependencyProperty MotionProperty = DependencyProperty.Register("Motion", typeof(System.Windows.Media.Media3D.Point4D), typeof(BackgroundFlameMotion), new UIPropertyMetadata(new System.Windows.Media.Media3D.Point4D(), PixelShaderConstantCallback(0)));
     private static readonly System.Windows.Media.Effects.PixelShader Shader = LoadShader();
     public System.Windows.Media.Brush Input { get => (System.Windows.Media.Brush)GetValue(InputProperty); set => SetValue(InputProperty, value); }
     public BackgroundFlameMotion() { PixelShader = Shader; UpdateShaderValue(InputProperty); UpdateShaderValue(MotionProperty); }

@@ -92,6 +92,38 @@ public partial class InstallerWindow : Window
     private static BitmapImage CommunityArt(string? art) =>
         new(new("pack://application:,,,/JaldaRo;component/Art/" + art));
 
+    /// <summary>
+    /// Builds the guide strips and the mini community links. Their labels come from
+    /// RefreshCommunityLanguage; a click opens the feed's link for the key, else the built-in path.
+    /// </summary>
+    private void InitializeCommunity()
+    {
+        foreach (var (key, art, path) in GuideItems)
+        {
+            var strip = new Button
+            {
+                Tag = key, Width = 139, Height = 64, Margin = new(0, 0, 8, 0), Foreground = Brushes.White,
+                FontWeight = FontWeights.Bold, Background = new ImageBrush(CommunityArt(art)) { Stretch = Stretch.UniformToFill }
+            };
+            strip.Click += (_, _) => OpenCommunityLink(key, path);
+            GuideStrips.Children.Add(strip);
+        }
+
+        foreach (var (key, art, path) in CommunityItems)
+        {
+            // An entry with no art shows a text glyph instead.
+            var link = new Button
+            {
+                Tag = key, Height = 32, Margin = new(0, 0, 6, 0),
+                Content = art is null ? new TextBlock { Text = "★", FontSize = 16 } : new Image { Source = CommunityArt(art), Width = 20, Height = 20 }
+            };
+            link.Click += (_, _) => OpenCommunityLink(key, path);
+            link.MouseEnter += (_, _) => ShowCommunityHint(link);
+            link.MouseLeave += (_, _) => HideCommunityHint();
+            MiniLinks.Children.Add(link);
+        }
+    }
+
     private void RefreshCommunityLanguage()
     {
         foreach (var tab in ((Panel)FirstNewsTab.Parent).Children.OfType<RadioButton>())
@@ -381,6 +413,30 @@ public partial class InstallerWindow : Window
     private static readonly Vector MeteorDirection = new(-0.9396926, 0.3420201);
     private const double MeteorAngle = 160;
 
+    /// <summary>
+    /// Schedules one comet: head at (102, 5) of its own canvas with the tail to the left, started
+    /// near the top right and flown along MeteorDirection for about a second. It stays invisible
+    /// until UpdateMeteor places it.
+    /// </summary>
+    private void AddMeteor(double beginsAt)
+    {
+        var tail = new System.Windows.Shapes.Polygon
+        {
+            Points = { new(0, 5), new(102, 3.5), new(102, 6.5) },
+            Fill = new LinearGradientBrush(Colors.Transparent, Colors.White, 0)
+        };
+        var head = new System.Windows.Shapes.Ellipse { Width = 6, Height = 6, Fill = Brushes.White };
+        Canvas.SetLeft(head, 99);
+        Canvas.SetTop(head, 2);
+        var transform = new MatrixTransform();
+        var visual = new Canvas { Width = 108, Height = 10, Opacity = 0, RenderTransform = transform, Children = { tail, head } };
+        var origin = new Point(820 + Random.Shared.NextDouble() * 420, 10 + Random.Shared.NextDouble() * 140);
+        var travel = MeteorDirection * (420 + Random.Shared.NextDouble() * 260);
+        var duration = .9 + Random.Shared.NextDouble() * .4;
+        MeteorLayer.Children.Add(visual);
+        meteors.Add(new MeteorFlight(visual, transform, origin, travel, beginsAt, duration));
+    }
+
     private void UpdateMeteor(double now)
     {
         if (now >= nextMeteorAt)
@@ -553,7 +609,7 @@ public partial class InstallerWindow : Window
         var playing = musicReady && !musicPaused;
         MusicWaves.Visibility = playing ? Visibility.Visible : Visibility.Collapsed;
         MusicMuteMark.Visibility = playing ? Visibility.Collapsed : Visibility.Visible;
-        var name = language[musicFailed ? TextKey.MusicUnavailable : playing ? TextKey.MusicOn : TextKey.MusicOff];
+        var name = language[musicFailed ? TextKey.MusicUnavailable : playing ? TextKey.PauseMusic : TextKey.ResumeMusic];
         MusicButton.ToolTip = BadgeMusicButton.ToolTip = name;
         AutomationProperties.SetName(MusicButton, name);
         AutomationProperties.SetName(BadgeMusicButton, name);
@@ -820,7 +876,7 @@ public partial class InstallerWindow : Window
 
     private void RefreshLanguage()
     {
-        Title = language[preview ? TextKey.PreviewTitle : TextKey.Title];
+        Title = language[preview ? TextKey.PreviewWindow : TextKey.Window];
         Heading.Text = language[TextKey.Heading];
         Description.Text = language[TextKey.Description];
         BrowseButton.Content = language[TextKey.Browse];
