@@ -39,9 +39,9 @@ internal sealed class IniFile
     {
         var bytes = File.ReadAllBytes(path);
         var bom = Utf8Bom.GetPreamble();
-        return bytes.AsSpan().StartsWith(bom)
-            ? new IniFile(Utf8Bom.GetString(bytes, bom.Length, bytes.Length - bom.Length), Utf8Bom)
-            : new IniFile(Ansi().GetString(bytes), Ansi());
+        if (bytes.AsSpan().StartsWith(bom)) return new IniFile(Utf8Bom.GetString(bytes, bom.Length, bytes.Length - bom.Length), Utf8Bom);
+        var ansi = Ansi();
+        return new IniFile(ansi.GetString(bytes), ansi);
     }
 
     /// <summary>一个空的 ANSI 文件，给还不存在的 ini 用。</summary>

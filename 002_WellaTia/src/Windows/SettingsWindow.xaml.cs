@@ -12,7 +12,7 @@ namespace WellaTia.Windows;
 public partial class SettingsWindow : Window
 {
     private readonly string _clientRoot;
-    private readonly Dictionary<string, string> _values = new(StringComparer.Ordinal);
+    private Dictionary<string, string> _values = [];
     private readonly List<(PatchSpec Spec, Control Editor, string Shown)> _editors = [];
 
     public SettingsWindow(string clientRoot)
@@ -42,7 +42,7 @@ public partial class SettingsWindow : Window
             return;
         }
 
-        foreach (var (key, value) in PatchConfigService.Read(_clientRoot)) _values[key] = value;
+        _values = PatchConfigService.Read(_clientRoot);
         foreach (var group in PatchSwitches.Groups)
         {
             SwitchPanel.Children.Add(new TextBlock
