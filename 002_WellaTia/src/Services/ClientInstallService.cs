@@ -39,19 +39,23 @@ internal static class ClientInstallService
         Uri.TryCreate(installer?.Url, UriKind.Absolute, out var uri)
         && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps);
 
+    /// <summary>
+    /// The work runs off the caller's context (ConfigureAwait(false)), so downloading, hashing and
+    /// unpacking never hold the installer's UI thread; progress is marshalled back by the caller's Progress.
+    /// </summary>
     public static async Task InstallAsync(ClientInstaller installer, string target, IProgress<ClientInstallProgress> progress)
     {
         Directory.CreateDirectory(target);
         var receipt = Path.Combine(target, ReceiptFile);
-        await File.WriteAllTextAsync(receipt, installer.Url);
+        await File.WriteAllTextAsync(receipt, installer.Url).ConfigureAwait(false);
         var package = Path.Combine(target, PackageFile);
 
-        await DownloadAsync(installer, package, progress);
+        await DownloadAsync(installer, package, progress).ConfigureAwait(false);
 
         progress.Report(new ClientInstallProgress("verify", 0, 0, 0));
-        await VerifyAsync(installer, package);
+        await VerifyAsync(installer, package).ConfigureAwait(false);
 
-        using (var zip = await ZipFile.OpenReadAsync(package))
+        using (var zip = await ZipFile.OpenReadAsync(package).ConfigureAwait(false))
         {
             var total = zip.Entries.Sum(e => e.Length);
             progress.Report(new ClientInstallProgress("inspect", 0, total, 0));
@@ -66,7 +70,7 @@ internal static class ClientInstallService
                 // 以 / 结尾的条目是目录。
                 if (entry.Name.Length == 0) { Directory.CreateDirectory(path); continue; }
                 Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-                await entry.ExtractToFileAsync(path, overwrite: true);
+                await entry.ExtractToFileAsync(path, overwrite: true).ConfigureAwait(false);
                 done += entry.Length;
                 progress.Report(new ClientInstallProgress("extract", done, total, 0));
             }
@@ -79,19 +83,19 @@ internal static class ClientInstallService
 
     private static async Task DownloadAsync(ClientInstaller installer, string package, IProgress<ClientInstallProgress> progress)
     {
-        using var resp = await Http.GetAsync(installer.Url, HttpCompletionOption.ResponseHeadersRead);
+        using var resp = await Http.GetAsync(installer.Url, HttpCompletionOption.ResponseHeadersRead).ConfigureAwait(false);
         resp.EnsureSuccessStatusCode();
         var total = resp.Content.Headers.ContentLength ?? installer.Size;
         var clock = Stopwatch.StartNew();
         long received = 0;
-        await using var input = await resp.Content.ReadAsStreamAsync();
+        await using var input = await resp.Content.ReadAsStreamAsync().ConfigureAwait(false);
         await using var output = File.Create(package);
         var buffer = new byte[81920];
         int read;
         progress.Report(new ClientInstallProgress("download", 0, total, 0));
-        while ((read = await input.ReadAsync(buffer)) > 0)
+        while ((read = await input.ReadAsync(buffer).ConfigureAwait(false)) > 0)
         {
-            await output.WriteAsync(buffer.AsMemory(0, read));
+            await output.WriteAsync(buffer.AsMemory(0, read)).ConfigureAwait(false);
             received += read;
             var seconds = clock.Elapsed.TotalSeconds;
             progress.Report(new ClientInstallProgress("download", received, total, seconds > 0 ? received / seconds : 0));
@@ -105,7 +109,7 @@ internal static class ClientInstallService
             throw new InvalidDataException($"Package size {size} does not match {installer.Size}.");
         if (string.IsNullOrWhiteSpace(installer.Md5)) return;
         await using var stream = File.OpenRead(package);
-        var md5 = Convert.ToHexString(await MD5.HashDataAsync(stream));
+        var md5 = Convert.ToHexString(await MD5.HashDataAsync(stream).ConfigureAwait(false));
         if (!md5.Equals(installer.Md5.Trim(), StringComparison.OrdinalIgnoreCase))
             throw new InvalidDataException($"Package MD5 {md5} does not match {installer.Md5}.");
     }
