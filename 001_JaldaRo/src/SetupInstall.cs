@@ -44,6 +44,7 @@ internal static partial class SetupInstall
             await DownloadLauncherAsync(link, launcher);
         }
 
+        File.Delete(Path.Combine(target, ClientInstallService.ReceiptFile));
         progress.Report(new InstallationProgress(100, Text(lang, Step.Done)));
     }
 
@@ -69,7 +70,7 @@ internal static partial class SetupInstall
         string part = path + ".part";
         using var client = new HttpClient { Timeout = TimeSpan.FromMinutes(10) };
         client.DefaultRequestHeaders.UserAgent.ParseAdd("ElvavoSetup/1.0");
-        using HttpResponseMessage resp = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
+        using HttpResponseMessage resp = await client.GetAsync(url);
         resp.EnsureSuccessStatusCode();
         Stream input = await resp.Content.ReadAsStreamAsync();
         await using (input) { await using var output = File.Create(part); await input.CopyToAsync(output); }

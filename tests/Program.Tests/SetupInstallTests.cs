@@ -102,6 +102,8 @@ public class SetupInstallTests : SiteTestBase
         Publish(Zip("Client.exe"), launcherUrl: false);
         error = await Assert.ThrowsAsync<InvalidOperationException>(() => SetupInstall.RunAsync(English, target, progress));
         Assert.Equal("The package has no launcher and the site provides no launcher download.", error.Message);
+        // The unfinished folder keeps its receipt, so a retry installs into it again, not into a subfolder.
+        Assert.Equal(target, SetupInstall.ResolveTarget(target));
 
         PointConfigAt($"http://127.0.0.1:{TestSite.FreePort()}/api/launcher");
         error = await Assert.ThrowsAsync<InvalidOperationException>(() =>
@@ -151,5 +153,21 @@ public class ClientInstallServiceTests : SiteTestBase
 
         Assert.False(File.Exists(Path.Combine(Dir.Path, "Client.exe")));
         Assert.True(File.Exists(Path.Combine(Dir.Path, ClientInstallService.ReceiptFile)));
+    }
+
+    [Fact]
+    public async Task A_stalled_download_fails_instead_of_hanging()
+    {
+        var installer = Publish(Zip("Client.exe"));
+        Site.Stalled.Add("/client.zip");
+        var stall = ClientInstallService.StallTimeout;
+        ClientInstallService.StallTimeout = TimeSpan.FromSeconds(1);
+        try
+        {
+            var install = ClientInstallService.InstallAsync(installer, Dir.Path, new Recorder<ClientInstallProgress>());
+            Assert.Same(install, await Task.WhenAny(install, Task.Delay(TimeSpan.FromSeconds(20))));
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => install);
+        }
+        finally { ClientInstallService.StallTimeout = stall; }
     }
 }

@@ -7,9 +7,13 @@ namespace Program.Tests;
 internal sealed class TestSite : IDisposable
 {
     private readonly HttpListener _listener = new();
+    private readonly TaskCompletionSource _closed = new();
 
     /// <summary>Path and query → body; anything else is 404.</summary>
     public Dictionary<string, byte[]> Files { get; } = [];
+
+    /// <summary>Paths whose body stops after its first half until the site is disposed.</summary>
+    public HashSet<string> Stalled { get; } = [];
 
     public Uri Root { get; } = new($"http://127.0.0.1:{FreePort()}/");
 
@@ -40,11 +44,22 @@ internal sealed class TestSite : IDisposable
             if (Files.TryGetValue(context.Request.Url!.PathAndQuery, out var body))
             {
                 response.ContentLength64 = body.Length;
+                if (Stalled.Contains(context.Request.Url.PathAndQuery))
+                {
+                    await response.OutputStream.WriteAsync(body.AsMemory(0, body.Length / 2));
+                    await response.OutputStream.FlushAsync();
+                    await _closed.Task;
+                    return;
+                }
                 await response.OutputStream.WriteAsync(body);
             }
             else response.StatusCode = 404;
         }
     }
 
-    public void Dispose() => _listener.Close();
+    public void Dispose()
+    {
+        _closed.TrySetResult();
+        _listener.Close();
+    }
 }

@@ -15,7 +15,7 @@ public sealed record ClientInstallProgress(string Phase, long BytesReceived, lon
 
 /// <summary>
 /// 下载并安装完整客户端：下载压缩包到安装目录，校验大小和 MD5，检查磁盘空间，解压覆盖，最后删掉压缩包。
-/// 安装期间目录里留着回执文件，中断后再选同一目录可以续装。
+/// 安装期间目录里留着回执文件，中断后再选同一目录可以续装；登陆器也就位后由安装器删掉它。
 /// </summary>
 internal static class ClientInstallService
 {
@@ -23,6 +23,9 @@ internal static class ClientInstallService
     public const string ReceiptFile = ".elvavo-installing";
 
     private const string PackageFile = "client-package.zip";
+
+    /// <summary>这么久收不到一个字节就放弃下载：断线后连接可能一直挂着，而安装期间窗口关不掉。</summary>
+    internal static TimeSpan StallTimeout { get; set; } = TimeSpan.FromMinutes(1);
 
     private static readonly HttpClient Http = CreateClient();
 
@@ -78,12 +81,12 @@ internal static class ClientInstallService
 
         progress.Report(new ClientInstallProgress("install", 0, 0, 0));
         File.Delete(package);
-        File.Delete(receipt);
     }
 
     private static async Task DownloadAsync(ClientInstaller installer, string package, IProgress<ClientInstallProgress> progress)
     {
-        using var resp = await Http.GetAsync(installer.Url, HttpCompletionOption.ResponseHeadersRead).ConfigureAwait(false);
+        using var stall = new CancellationTokenSource(StallTimeout);
+        using var resp = await Http.GetAsync(installer.Url, HttpCompletionOption.ResponseHeadersRead, stall.Token).ConfigureAwait(false);
         resp.EnsureSuccessStatusCode();
         var total = resp.Content.Headers.ContentLength ?? installer.Size;
         var clock = Stopwatch.StartNew();
@@ -93,8 +96,9 @@ internal static class ClientInstallService
         var buffer = new byte[81920];
         int read;
         progress.Report(new ClientInstallProgress("download", 0, total, 0));
-        while ((read = await input.ReadAsync(buffer).ConfigureAwait(false)) > 0)
+        while ((read = await input.ReadAsync(buffer, stall.Token).ConfigureAwait(false)) > 0)
         {
+            stall.CancelAfter(StallTimeout);
             await output.WriteAsync(buffer.AsMemory(0, read)).ConfigureAwait(false);
             received += read;
             var seconds = clock.Elapsed.TotalSeconds;
